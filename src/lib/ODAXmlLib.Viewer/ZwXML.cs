@@ -1,0 +1,14 @@
+using System.Security;
+using System.Runtime.CompilerServices;
+
+namespace ZwXML
+{
+	public enum FilerStatus : int
+	{
+		Ok              = 0,
+		InvalidFormat   = 1,
+		InvalidArgument = 2,
+		EncodingError   = 3,
+		OutOfDiskSpace  = 4,
+	}
+}
