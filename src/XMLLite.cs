@@ -94,25 +94,25 @@ namespace ZwXML
 
         public DocState loadXmlFile(string xmlFile)
         {
-            try { xmlDoc.Load(xmlFile); }
+            try { xmlDoc.Load(xmlFile); xmlDecl = xmlDoc.FirstChild as XmlDeclaration; }
             catch (Exception e) { return TranslateException(e); }
             return DocState.Good;
         }
         public DocState load(string xmlText)
         {
-            try { xmlDoc.LoadXml(xmlText); }
+            try { xmlDoc.LoadXml(xmlText); xmlDecl = xmlDoc.FirstChild as XmlDeclaration; }
             catch (Exception e) { return TranslateException(e); }
             return DocState.Good;
         }
         public DocState load(TextReader xmlReader)
         {
-            try { xmlDoc.Load(xmlReader); }
+            try { xmlDoc.Load(xmlReader); xmlDecl = xmlDoc.FirstChild as XmlDeclaration; }
             catch (Exception e) { return TranslateException(e); }
             return DocState.Good;
         }
         public DocState load(Stream xmlStream)
         {
-            try { xmlDoc.Load(xmlStream); }
+            try { xmlDoc.Load(xmlStream); xmlDecl = xmlDoc.FirstChild as XmlDeclaration; }
             catch (Exception e) { return TranslateException(e); }
             return DocState.Good;
         }
@@ -123,8 +123,9 @@ namespace ZwXML
             catch (Exception e) { return TranslateException(e); }
             return DocState.Good;
         }
-        public DocState save(string xmlText)
+        public DocState save(out string xmlText)
         {
+            xmlText = null;
             try
             {
                 StringWriter strWriter = new StringWriter();
@@ -258,15 +259,18 @@ namespace ZwXML
                     switch (reader.NodeType)
                     {
                         case XmlNodeType.Element:
+                            XmlElement elem = xmlDoc.CreateElement(reader.Name);
                             if (root == null)
                             {
-                                root = node = xmlDoc.CreateElement(reader.Name);
+                                root = node = elem;
                             }
                             else
                             {
-                                XmlNode child = node.AppendChild(xmlDoc.CreateElement(reader.Name));
+                                XmlNode child = node.AppendChild(elem);
                                 if (!reader.IsEmptyElement) node = child;
                             }
+                            while (reader.MoveToNextAttribute())
+                                elem.SetAttribute(reader.Name, reader.Value);
                             break;
                         case XmlNodeType.Text:
                             if (node == null) return null;
@@ -276,7 +280,7 @@ namespace ZwXML
                             node.AppendChild(xmlDoc.CreateCDataSection(reader.Value));
                             break;
                         case XmlNodeType.ProcessingInstruction:
-                            node.AppendChild(xmlDoc.CreateCDataSection(reader.Value));
+                            node.AppendChild(xmlDoc.CreateProcessingInstruction(reader.Name, reader.Value));
                             break;
                         case XmlNodeType.Comment:
                             node.AppendChild(xmlDoc.CreateComment(reader.Value));

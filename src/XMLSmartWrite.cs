@@ -27,15 +27,14 @@ namespace ZwXML
             }
         }
         public Filer(
-            string xmltext,
+            StringBuilder xmltext,
             bool   bIndent,
             bool   bCheckChars,
             string chsNewline,
             string chsIndent
         )
         {
-            StringBuilder b = new StringBuilder(xmltext);
-            xmlWriter = XmlWriter.Create(b, InitializeSettings(bIndent, bCheckChars, false, chsNewline, chsIndent));
+            xmlWriter = XmlWriter.Create(xmltext, InitializeSettings(bIndent, bCheckChars, false, chsNewline, chsIndent));
         }
         public Filer(
             string   fn,
