@@ -72,11 +72,11 @@ namespace ZwXML
         }
         public Node FirstChild
         {
-            get { return new Node(xmlNode.FirstChild); }
+            get { return xmlNode.FirstChild == null ? null : new Node(xmlNode.FirstChild); }
         }
         public Node LastChild
         {
-            get { return new Node(xmlNode.LastChild); }
+            get { return xmlNode.LastChild == null ? null : new Node(xmlNode.LastChild); }
         }
         public bool HasAttributes
         {
@@ -86,7 +86,7 @@ namespace ZwXML
         {
             get 
             {
-                if (XmlNodeType.Document == xmlNode.NodeType)
+                if (XmlNodeType.Document == xmlNode.NodeType || xmlNode.ParentNode == null)
                 {
                     return null;
                 }
@@ -147,7 +147,7 @@ namespace ZwXML
         }
         public Node PrevNode
         {
-            get { return new Node(xmlNode.PreviousSibling); }
+            get { return xmlNode.PreviousSibling == null ? null : new Node(xmlNode.PreviousSibling); }
         }
         public string XmlText
         {
@@ -299,7 +299,7 @@ namespace ZwXML
         {
             Node node = this.selectFirstNode(xpath);
             if (node != null)
-                return this.removeNode(node);
+                return node.OwnerNode.removeNode(node);
             else
                 return null;
         }
@@ -315,7 +315,7 @@ namespace ZwXML
                 if (nd == null)
                 {
                     nd = this.OwnerDocument.createAttribute(attName, ns);
-                    this.Attributes.Append((XmlAttribute)nd);
+                    if (nd != null) this.Attributes.Append((XmlAttribute)nd);
                 }
                 if (nd == null)
                     return false;

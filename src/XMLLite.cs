@@ -46,7 +46,7 @@ namespace ZwXML
         }
         public Node RootElement
         {
-            get { return new Node(xmlDoc.DocumentElement); }
+            get { return xmlDoc.DocumentElement == null ? null : new Node(xmlDoc.DocumentElement); }
         }
 
         public Document()
@@ -196,31 +196,31 @@ namespace ZwXML
         public Node appendNode(Node newNode)
         {
             try { newNode.XmlNode = xmlDoc.AppendChild(newNode.InnerNode); }
-            catch (Exception) { }
+            catch (Exception) { return null; }
             return newNode;
         }
         public Node insertAfter(Node newNode, Node refNode)
         {
             try { newNode.XmlNode = xmlDoc.InsertAfter(newNode.InnerNode, refNode.InnerNode); }
-            catch (Exception) { }
+            catch (Exception) { return null; }
             return newNode;
         }
         public Node insertBefore(Node newNode, Node refNode)
         {
             try { newNode.XmlNode = xmlDoc.InsertBefore(newNode.InnerNode, refNode.InnerNode); }
-            catch (Exception) { }
+            catch (Exception) { return null; }
             return newNode;
         }
         public Node insertFront(Node newNode)
         {
             try { newNode.XmlNode = xmlDoc.PrependChild(newNode.InnerNode); }
-            catch (Exception) { }
+            catch (Exception) { return null; }
             return newNode;
         }
         public Node removeNode(Node rmvNode)
         {
             try { rmvNode.XmlNode = xmlDoc.RemoveChild(rmvNode.InnerNode); }
-            catch (Exception) { }
+            catch (Exception) { return null; }
             return rmvNode;
         }
         public Node removeNode(string xpath)
@@ -233,7 +233,7 @@ namespace ZwXML
         }
         public void removeAll()
         {
-            try { xmlDoc.RemoveAll(); }
+            try { xmlDoc.RemoveAll(); xmlDecl = null; }
             catch (Exception) { }
         }
 
@@ -260,7 +260,7 @@ namespace ZwXML
                     {
                         case XmlNodeType.Element:
                             XmlElement elem = xmlDoc.CreateElement(reader.Name);
-                            if (root == null)
+                            if (!(node is XmlElement))
                             {
                                 root = node = elem;
                             }
@@ -280,10 +280,12 @@ namespace ZwXML
                             node.AppendChild(xmlDoc.CreateCDataSection(reader.Value));
                             break;
                         case XmlNodeType.ProcessingInstruction:
-                            node.AppendChild(xmlDoc.CreateProcessingInstruction(reader.Name, reader.Value));
+                            if (node is XmlElement)
+                                node.AppendChild(xmlDoc.CreateProcessingInstruction(reader.Name, reader.Value));
                             break;
                         case XmlNodeType.Comment:
-                            node.AppendChild(xmlDoc.CreateComment(reader.Value));
+                            if (node is XmlElement)
+                                node.AppendChild(xmlDoc.CreateComment(reader.Value));
                             break;
                         case XmlNodeType.XmlDeclaration:
                             if (root == null)
@@ -313,7 +315,7 @@ namespace ZwXML
                     }
                 }
             }
-            catch (Exception) { }
+            catch (Exception) { return null; }
             if (root == null) return null;
             Node nd = new Node(root);
             return nd;
@@ -401,8 +403,8 @@ namespace ZwXML
                 try
                 {
                     xmlDecl = xmlDoc.CreateXmlDeclaration(ver, encd, null);
-                    // There must be a root element in order to insert the declaration
-                    XmlNode root = xmlDoc.DocumentElement;
+                    // The declaration must come before any other node
+                    XmlNode root = xmlDoc.FirstChild;
                     if (root == null)
                         xmlDecl = xmlDoc.AppendChild(xmlDecl) as XmlDeclaration;
                     else

@@ -64,19 +64,19 @@ namespace ZwXML
         //
         public WriteState Status
         {
-            get { return xmlWriter.WriteState; }
+            get { return xmlWriter == null ? WriteState.Error : xmlWriter.WriteState; }
         }
         public Encoding Encoding
         {
-            get { return xmlWriter.Settings.Encoding; }
+            get { return xmlWriter == null ? null : xmlWriter.Settings.Encoding; }
         }
         public bool Indent
         {
-            get { return xmlWriter.Settings.Indent; }
+            get { return xmlWriter != null && xmlWriter.Settings.Indent; }
         }
         public string NewLineChars
         {
-            get { return xmlWriter.Settings.NewLineChars; }
+            get { return xmlWriter == null ? null : xmlWriter.Settings.NewLineChars; }
         }
 
         public FilerStatus writeDocumentBegin()
@@ -104,7 +104,7 @@ namespace ZwXML
                 xmlWriter.WriteStartElement(name);
 
                 if (value != null && value.Length > 0)
-                    this.writeText(value);
+                    return this.writeText(value);
             }
             catch (Exception excp) { return TranslateException(excp); }
             return FilerStatus.Ok;
@@ -277,7 +277,7 @@ namespace ZwXML
                     return FilerStatus.OutOfDiskSpace;
                 }
             }
-            return FilerStatus.Ok;
+            return FilerStatus.UnknownError;
         }
         internal XmlWriterSettings InitializeSettings(
             bool bIdent,

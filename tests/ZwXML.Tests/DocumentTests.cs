@@ -61,6 +61,13 @@ namespace ZwXML.Tests
             var bare = new Document("1.0", "gb2312");
             bare.load("<r/>");
             Assert.Equal("utf-8", bare.EncodingName);
+
+            var commented = new Document();
+            commented.load("<!--c--><r/>");
+            Assert.Equal("1.0", commented.Version);
+            doc.load(Xml);
+            doc.removeAll();
+            Assert.Equal("utf-8", doc.EncodingName);
         }
 
         [Fact]
@@ -106,6 +113,8 @@ namespace ZwXML.Tests
             Node node = doc.createElementNodeFromXmlText("<item id='3'><?pi data?><c k='v'/>txt<!--n--><![CDATA[d]]></item>");
             Assert.Equal("<item id=\"3\"><?pi data?><c k=\"v\" />txt<!--n--><![CDATA[d]]></item>", node.XmlText);
             Assert.Null(doc.createElementNodeFromXmlText("plain"));
+            Assert.Equal("<i><c /></i>", doc.createElementNodeFromXmlText("<?xml version='1.0'?><!--n--><?p?><i><c/></i><!--n-->").XmlText);
+            Assert.Null(doc.createElementNodeFromXmlText("<i><c/>"));
 
             Node fromStream = doc.createElementNodeFromXmlStream(new MemoryStream(Encoding.UTF8.GetBytes("<s a='b'><t/></s>")));
             Assert.Equal("<s a=\"b\"><t /></s>", fromStream.XmlText);
@@ -122,6 +131,7 @@ namespace ZwXML.Tests
             string text;
             doc.save(out text);
             Assert.Equal("<!--front--><!--before--><root /><!--after-->", text);
+            Assert.Null(doc.appendNode(doc.createElementNode("second")));
             doc.removeNode(comment);
             Assert.Equal("before", doc.removeNode("/comment()").Value);
             Assert.Null(doc.removeNode("//none"));

@@ -68,5 +68,23 @@ namespace ZwXML.Tests
             Assert.Equal(FilerStatus.Ok, f.close());
             Assert.EndsWith("<r a=\"1\">2.5</r>", text.ToString());
         }
+
+        [Fact]
+        public void ReportsFailedWrites()
+        {
+            var f = new Filer(new StringBuilder(), false, true, null, null);
+            Assert.Equal(FilerStatus.InvalidArgument, f.writeElementBegin("e", "\u0001"));
+            f = new Filer(new MemoryStream(new byte[4]), Encoding.UTF8, 16, false, true, null, null);
+            f.writeElementBegin("r");
+            Assert.Equal(FilerStatus.UnknownError, f.flush());
+
+            string missing = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName(), "x.xml");
+            foreach (Filer none in new[] { new Filer(missing, Encoding.UTF8, 1024, false, true, null, null),
+                new Filer(new MemoryStream(new byte[4], false), Encoding.UTF8, 1024, false, true, null, null) })
+            {
+                Assert.Equal(WriteState.Error, none.Status);
+                Assert.Equal(FilerStatus.UnknownError, none.writeElementBegin("r"));
+            }
+        }
     }
 }

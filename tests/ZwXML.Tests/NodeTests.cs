@@ -33,6 +33,11 @@ namespace ZwXML.Tests
             Assert.Equal("b", root.ChildNodes[1].Name);
             Assert.Equal("a", root.ChildNodes.getAt(0).Name);
             Assert.Null(root.ChildNodes[2]);
+            Assert.Null(a.PrevNode);
+            Assert.Null(root.LastChild.LastChild.FirstChild);
+            Assert.Null(root.LastChild.LastChild.LastChild);
+            Assert.Null(doc.createElementNode("d").OwnerNode);
+            Assert.Null(new Document().RootElement);
 
             var names = new List<string>();
             foreach (Node n in doc) names.Add(n.Name);
@@ -81,6 +86,9 @@ namespace ZwXML.Tests
             Assert.Null(root.removeNode("none"));
             Assert.Null(root.removeNode((Node)null));
             Assert.Equal("<root><a /><m /><z /></root>", root.XmlText);
+            Node deep = Root("<r><a><b/></a></r>");
+            Assert.Equal("b", deep.removeNode("a/b").Name);
+            Assert.Equal("<r><a></a></r>", deep.XmlText);
 
             m.Content = "text";
             m.FirstChild.Value = "new";
@@ -98,6 +106,7 @@ namespace ZwXML.Tests
             Assert.Null(root.getAttribute(""));
             Assert.True(root.setAttribute("id", "", "2"));
             Assert.True(root.setAttribute("name", "", "n"));
+            Assert.False(root.setAttribute("", "", "v"));
             Assert.Equal("<root id=\"2\" name=\"n\" />", root.XmlText);
             Assert.False(root.OwnerDocument.createCommentNode("c").setAttribute("id", "", "3"));
         }

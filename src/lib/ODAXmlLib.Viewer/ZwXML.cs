@@ -10,5 +10,6 @@ namespace ZwXML
 		InvalidArgument = 2,
 		EncodingError   = 3,
 		OutOfDiskSpace  = 4,
+		UnknownError    = 5,
 	}
 }
