@@ -1,6 +1,3 @@
-using System.Security;
-using System.Runtime.CompilerServices;
-
 namespace ZwXML
 {
 	public enum FilerStatus : int
