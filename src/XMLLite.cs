@@ -1,5 +1,4 @@
 using System;
-using System.Text;
 using System.IO;
 using System.Xml;
 using System.Collections;
@@ -317,8 +316,7 @@ namespace ZwXML
             }
             catch (Exception) { return null; }
             if (root == null) return null;
-            Node nd = new Node(root);
-            return nd;
+            return new Node(root);
         }
         public Node createElementNodeFromXmlStream(Stream xmlStream)
         {

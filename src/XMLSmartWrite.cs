@@ -280,7 +280,7 @@ namespace ZwXML
             return FilerStatus.UnknownError;
         }
         internal XmlWriterSettings InitializeSettings(
-            bool bIdent,
+            bool bIndent,
             bool bCheckChar,
             bool bCloseOutput,
             string chsNewline,
@@ -288,7 +288,7 @@ namespace ZwXML
         )
         {
             XmlWriterSettings settings = new XmlWriterSettings();
-            settings.Indent = bIdent;
+            settings.Indent = bIndent;
             settings.CheckCharacters = bCheckChar;
             settings.CloseOutput = bCloseOutput;
             if (chsNewline != null) settings.NewLineChars = chsNewline;
